@@ -8,7 +8,7 @@ using IxneRix.Log;
 using Microsoft.Win32;
 using System.Windows.Interop;
 using System.IO.Pipes;
-using Hardcodet.Wpf.TaskbarNotification;
+using H.NotifyIcon;
 
 namespace IxneRix
 {
@@ -130,6 +130,7 @@ namespace IxneRix
 
             //Version update check
             notifyIcon = (TaskbarIcon)FindResource("NotifyIcon");
+            notifyIcon.ForceCreate(false);
             CheckVersionUpdate(true);
         }
 
@@ -165,7 +166,7 @@ namespace IxneRix
                         {
                             this.Dispatcher.Invoke(new Action(() => 
                             {
-                                CommonMsgBox cmb = new CommonMsgBox(Properties.Resources.XPHONE_UPDATE_TITLE, Properties.Resources.XPHONE_UPDATE_NONEW_UPDATE, Properties.Resources.XPHONE_OK_TEXT);
+                                CommonMsgBox cmb = new CommonMsgBox(IxneRix.Properties.Resources.XPHONE_UPDATE_TITLE, IxneRix.Properties.Resources.XPHONE_UPDATE_NONEW_UPDATE, IxneRix.Properties.Resources.XPHONE_OK_TEXT, null, null, null, null);
                                 cmb.ShowDialog();
                             }));
                         }

@@ -48,7 +48,7 @@ namespace IxneRix
             ListItem li = null;
             // SMS entries show the contact name when one is set and fall back to the number. Other
             // message types always show the number.
-            if (msg.messageType == tagMessageType.SMS)
+            if (msg.messageType == MessageType.SMS)
             {
                 li = new ListItem(((msg.phonename != null) && (msg.phonename != "")) ? msg.phonename : msg.phonenumber,
                         msg.messageContent,
@@ -134,7 +134,7 @@ namespace IxneRix
                 {
                     tagMessageData msgData = li.tagMsgHolder;
                     NotificationDetailWindow win = new NotificationDetailWindow(msgData);
-                    if (msgData.messageType == tagMessageType.SMS)
+                    if (msgData.messageType == MessageType.SMS)
                     {
                         win.ChangeSMSTitle();
                     }

@@ -4,7 +4,7 @@ using System.Windows.Controls;
 using IxneRix;
 using System.Windows.Forms;
 using System.Security.Principal;
-using Hardcodet.Wpf.TaskbarNotification;
+using H.NotifyIcon;
 using WMControl;
 using System.Windows.Media.Animation;
 using System.Net.NetworkInformation;

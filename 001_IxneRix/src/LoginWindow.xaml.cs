@@ -10,13 +10,12 @@ using System.Windows.Media.Imaging;
 using System.Windows.Threading;
 using System.Diagnostics;
 using Microsoft.Win32;
-using Hardcodet.Wpf.TaskbarNotification;
+using H.NotifyIcon;
 using Gma.QrCodeNet.Encoding;
 using Gma.QrCodeNet.Encoding.Windows.Render;
 using System.IO;
 using System.Net;
 using System.Net.Sockets;
-using ManagedWifi;
 using System.Runtime.InteropServices.ComTypes;
 
 using WMControl;
@@ -466,8 +465,8 @@ namespace IxneRix
                                                                                                 RecordSupressPrompt(b);
                                                                                             }));
 
-                messageBox.SetButton(Button.OK, Properties.Resources.XPHONE_SETTING_CLOSETOCLOSE);
-                messageBox.SetButton(Button.Cancel, Properties.Resources.XPHONE_MINIMIZE_TXT);
+                messageBox.SetButton(1, Properties.Resources.XPHONE_SETTING_CLOSETOCLOSE);
+                messageBox.SetButton(2, Properties.Resources.XPHONE_MINIMIZE_TXT);
 
                 messageBox.ShowDialog();
 

@@ -683,7 +683,7 @@ namespace IxneRix
         {
             if (App.twb != null)
             {
-                TaskbarWindow twb = (TaskbarWindow)(App.twb);
+                TopBarManager twb = (TopBarManager)(App.twb);
                 tagPhoneInfo phoneInfo = twb.GetDataManager().PhoneInfo;
                 NetworkDetails network = new NetworkDetails(phoneInfo.netType, phoneInfo.wifiSignalStrength, phoneInfo.wifiSSID);
                 network.ShowDialog();

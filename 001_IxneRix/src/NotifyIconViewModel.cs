@@ -91,7 +91,7 @@ namespace IxneRix
             {
                 return new DelegateCommand { CommandAction = () =>
                     {
-                        LinknSync.SettingWindow sw = new LinknSync.SettingWindow();
+                        SettingWindow sw = new SettingWindow();
                         sw.Show();
                     } 
                 };
