@@ -81,7 +81,7 @@ namespace IxneRix
                                GetAttributeStringValue(t, "content", out f.messageContent);
                                // Content is stored encrypted. The key must match the one in
                                // SaveFavoriteNtfList, or saved favourites no longer decrypt.
-                               f.messageContent = CommonFunctions.Decrypt(f.messageContent, "CONTENT_KEY_PLACEHOLDER");
+                               f.messageContent = CommonFunctions.Decrypt(f.messageContent, CommonFunctions.ENCRYPT_KEY);
                                GetAttributeStringValue(t, "time",  out f.favoriteTime);
                                GetAttributeEnumValue(t, "type",    out f.messageType);
                                collection.Add(f);
@@ -134,7 +134,7 @@ namespace IxneRix
                         jw.WritePropertyName("phonename");
                         jw.WriteValue(f.phonename);
                         jw.WritePropertyName("content");
-                        jw.WriteValue(CommonFunctions.Encrypt(f.messageContent, "CONTENT_KEY_PLACEHOLDER"));
+                        jw.WriteValue(CommonFunctions.Encrypt(f.messageContent, CommonFunctions.ENCRYPT_KEY));
                         jw.WritePropertyName("icon");
                         jw.WriteValue(f.iconUrl);
                         jw.WritePropertyName("url");
