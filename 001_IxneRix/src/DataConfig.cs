@@ -408,8 +408,9 @@ namespace IxneRix
                 {
                     for (int i = 0; i < collection.Count; i++)
                     {
-                        // Removal compares packageName only, for SMS entries as well.
-                        if (collection[i].packageName == message.packageName)
+                        // As in IsAppFilter, SMS senders match by phone number and apps by
+                        // package name (SMS entries have no package name).
+                        if (message.IsSMS() ? collection[i].phonenumber == message.phonenumber : collection[i].packageName == message.packageName)
                         {
                             collection.RemoveAt(i);
                             break;

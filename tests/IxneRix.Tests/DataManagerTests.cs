@@ -117,13 +117,15 @@ namespace IxneRix.Tests
         }
 
         [Fact]
-        public void ABlockedAppAndSmsSenderStayBlockedAfterARestartUntilTheAppIsUnblocked()
+        public void BlockedAppsAndSmsSendersStayBlockedAfterARestartUntilEachIsUnblocked()
         {
             DataManager manager = PairedManager();
             tagMessageData app = Message("1", "a");
             tagMessageData sender = Message("2", "b", MessageType.SMS);
             Assert.True(manager.AddFilterApp(app));
             Assert.True(manager.AddFilterApp(sender));
+            tagMessageData otherSender = Message("6", "f", MessageType.SMS);
+            Assert.True(manager.AddFilterApp(otherSender));
 
             tagMessageData fromApp = Message("3", "c");
             fromApp.packageName = app.packageName;
@@ -138,8 +140,14 @@ namespace IxneRix.Tests
             Assert.False(restarted.AddMessage(ref fromApp, false));
             Assert.False(restarted.AddMessage(ref fromSender, false));
 
+            // The filter window unblocks the entries it read back.
             Assert.True(restarted.DeleteFilterApp(app));
+            Assert.True(restarted.DeleteFilterApp(restarted.GetFilterAppList().Last()));
+            tagMessageData fromOtherSender = Message("7", "g", MessageType.SMS);
+            fromOtherSender.phonenumber = otherSender.phonenumber;
             Assert.True(restarted.AddMessage(ref fromApp, false));
+            Assert.True(restarted.AddMessage(ref fromOtherSender, false));
+            Assert.False(restarted.AddMessage(ref fromSender, false));
         }
 
         [Fact]
