@@ -144,8 +144,8 @@ namespace IxneRix
         public static DateTime TimeCover(Int64 time)
         {
             // time is in milliseconds, at 10000 ticks each, plus 288000000000 ticks (8 hours).
-            // Because ticks count from year 1, the ticks are added to 1970-01-01 (adding 1969 to
-            // the year misplaced leap days and threw on some dates). Example: 0 becomes 1970-01-01 08:00.
+            // Because ticks count from year 1, the result is added onto 1970-01-01.
+            // Example: 0 becomes 1970-01-01 08:00.
             DateTime result = new DateTime(time * 10000 + 288000000000);
             DateTime result2 = new DateTime(1970, 1, 1).AddTicks(result.Ticks);
             return result2;
