@@ -7,10 +7,10 @@ namespace IxneRix
     public static class ZipFileHelper
     {
         /// <summary>
-        /// Zips the contents of dir into zipPath, replacing an existing zip. On failure no
-        /// (partial) zip is left behind and false is returned.
+        /// Zips the contents of dir into zipPath, replacing an existing zip. A failure is logged;
+        /// the caller checks whether the zip is there.
         /// </summary>
-        public static bool ZipDirectory(string dir, string zipPath)
+        public static void ZipDirectory(string dir, string zipPath)
         {
             try
             {
@@ -19,21 +19,10 @@ namespace IxneRix
                     File.Delete(zipPath);
                 }
                 ZipFile.CreateFromDirectory(dir, zipPath);
-                return true;
             }
-            catch (Exception)
+            catch (Exception e)
             {
-                try
-                {
-                    if (File.Exists(zipPath))
-                    {
-                        File.Delete(zipPath);
-                    }
-                }
-                catch (Exception)
-                {
-                }
-                return false;
+                TopBarFunctions.LOG("ZipFileHelper::ZipDirectory error:" + e.Message, Log.MsgType.Error);
             }
         }
     }
