@@ -15,16 +15,6 @@ namespace IxneRix
         public enum MiniDumpType : uint
         {
             Normal = 0x00000000,
-            WithDataSegs = 0x00000001,
-            WithFullMemory = 0x00000002,
-            WithHandleData = 0x00000004,
-            FilterMemory = 0x00000008,
-            ScanMemory = 0x00000010,
-            WithUnloadedModules = 0x00000020,
-            WithIndirectlyReferencedMemory = 0x00000040,
-            WithProcessThreadData = 0x00000100,
-            WithPrivateReadWriteMemory = 0x00000200,
-            WithThreadInfo = 0x00001000,
         }
 
         // MINIDUMP_EXCEPTION_INFORMATION; dbghelp.h packs it to 4 bytes.
