@@ -93,6 +93,7 @@ namespace IxneRix
             };
 
             m_animation = animation;
+            MarqueeTransform.X = width;
             MarqueeTransform.BeginAnimation(TranslateTransform.XProperty, animation);
         }
 
