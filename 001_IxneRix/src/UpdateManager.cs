@@ -67,8 +67,8 @@ namespace IxneRix
                 info.newVersion = int.Parse(update.version);
                 info.description = update.description;
                 info.url = update.url;
-                // The installer is kept under its own name beside the log files.
-                info.filePath = Environment.GetEnvironmentVariable("temp") + "\\evritra\\XPhone\\" + update.name;
+                // The installer is kept under its own name beside the log folder, which feedback uploads.
+                info.filePath = Environment.GetEnvironmentVariable("temp") + "\\evritra\\" + update.name;
                 info.hasNewVer = info.newVersion > GetCurrentVersionNumber();
             }
             catch (Exception e)
@@ -103,7 +103,11 @@ namespace IxneRix
             catch (Exception e)
             {
                 TopBarFunctions.LOG("UpdateManager::DownloadNewVerion " + e.Message, Log.MsgType.Error);
-                File.Delete(partPath);
+                try
+                {
+                    File.Delete(partPath);
+                }
+                catch { }
             }
             return File.Exists(info.filePath);
         }

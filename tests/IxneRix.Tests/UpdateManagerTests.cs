@@ -26,6 +26,8 @@ namespace IxneRix.Tests
             Assert.Equal(1206, info.newVersion);
             Assert.Equal("Faster sync", info.description);
             Assert.EndsWith("served-setup.exe", info.url);
+            // Beside the log folder, which feedback uploads whole.
+            Assert.Equal(Environment.GetEnvironmentVariable("temp") + "\\evritra\\setup.exe", info.filePath);
             Assert.True(UpdateManager.DownloadNewVerion(info));
             Assert.Equal(new byte[] { 77, 90, 1, 2, 3 }, File.ReadAllBytes(info.filePath));
 
