@@ -22,19 +22,25 @@ namespace IxneRix
             OpenModeClick_Radio.IsChecked = (App.topBarOpenMode == TopBarOpenMode.Click);
             OpenModeAuto_Radio.IsChecked = (App.topBarOpenMode == TopBarOpenMode.Auto);
 
-            // A missing value counts as 0 (exit), as the close dialogs read it.
+            // A close choice shows only once saved ("closesupressed" 1); a missing CloseBehavior
+            // counts as 0 (exit), as the close dialogs read them.
+            int closeSupressed = 0;
             int closeBehavior = 0;
             RegistryKey key = App.OpenXPhoneRegKey();
             if (key != null)
             {
+                if (App.IsRegeditKeyExit(key, "closesupressed"))
+                {
+                    int.TryParse(key.GetValue("closesupressed").ToString(), out closeSupressed);
+                }
                 if (App.IsRegeditKeyExit(key, "CloseBehavior"))
                 {
                     int.TryParse(key.GetValue("CloseBehavior").ToString(), out closeBehavior);
                 }
                 key.Close();
             }
-            CloseExit_Radio.IsChecked = (closeBehavior != 1);
-            CloseMinimize_Radio.IsChecked = (closeBehavior == 1);
+            CloseExit_Radio.IsChecked = (closeSupressed == 1 && closeBehavior != 1);
+            CloseMinimize_Radio.IsChecked = (closeSupressed == 1 && closeBehavior == 1);
         }
 
         private void OpenMode_Click(object sender, RoutedEventArgs e)
