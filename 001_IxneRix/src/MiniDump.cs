@@ -11,7 +11,6 @@ namespace IxneRix
     /// </summary>
     public static class MiniDump
     {
-        [Flags]
         public enum MiniDumpType : uint
         {
             Normal = 0x00000000,
