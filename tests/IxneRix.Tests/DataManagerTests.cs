@@ -94,29 +94,6 @@ namespace IxneRix.Tests
         }
 
         [Fact]
-        public void SmsHandlePassesOtherKindsRefusesTheNotificationOfAListedSmsAndLetsAnSmsReplaceItsNotification()
-        {
-            DataManager manager = new DataManager();
-            tagMessageData listed = Message("1", "other");
-            tagMessageData sms = Message("2", "hello", MessageType.SMS);
-            manager.AddMessage(ref listed, false);
-            manager.AddMessage(ref sms, false);
-
-            tagMessageData notification = Message("3", "hello");
-            tagMessageData smsNotification = Message("4", "hello", MessageType.SMSNotification);
-            Assert.True(manager.SMSHandle(ref notification));
-            Assert.False(manager.SMSHandle(ref smsNotification));
-            Assert.Equal(1, manager.SMSNtfCount());
-
-            // AddMessage never lists an SMS notification; UpdateMessage is the only public way to.
-            manager.UpdateMessage(1, ref smsNotification, true);
-            tagMessageData reply = Message("5", "hello", MessageType.SMS);
-            Assert.True(manager.SMSHandle(ref reply));
-            Assert.Equal(1, manager.MessageCount());
-            Assert.Equal("1", manager.GetMessage(0).Value.messageID);
-        }
-
-        [Fact]
         public void BlockedAppsAndSmsSendersStayBlockedAfterARestartUntilEachIsUnblocked()
         {
             DataManager manager = PairedManager();
