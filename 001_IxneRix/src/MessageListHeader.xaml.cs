@@ -525,12 +525,12 @@ namespace IxneRix
                         String args = "/i " + SanitizeArgument(phoneInfo.phoneIP) + " /l " + letter + " /t 5 /n /p " + SanitizeArgument(devid);
                         App.WriteLog("launch shareitsdeamon.exe ----" + ExecFile + " args:  " + args, Log.MsgType.Information);
                         ProcessStart(ExecFile, args, true);
-                        // Set before the polling thread starts, because the thread reads it.
+                        // Set before the polling thread starts, because the thread reads them.
                         mobile_drv = letter + ":\\";
+                        count = 0;
 
                         // Polls every 500 ms for the mounted drive and opens it in Explorer,
-                        // giving up after 10 misses (about 5 seconds). count is static and is set
-                        // back to 0 only when the drive appears.
+                        // giving up after 10 misses (about 5 seconds).
                         Thread th = new Thread(new ThreadStart(() =>
                         {
                             while (true)
