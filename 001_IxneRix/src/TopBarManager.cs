@@ -30,7 +30,7 @@ namespace IxneRix
             try
             {
                 App.WriteLog("Enter TopBarManager constructor", Log.MsgType.Information);
-                // Any failure here, including int.Parse on a non-numeric "lastposition", is logged
+                // Any failure here, including double.Parse on a non-numeric "lastposition", is logged
                 // and leaves LeftOfHideBar at its prior value.
                 Microsoft.Win32.RegistryKey reg_Key = App.OpenXPhoneRegKey();
                 //悬浮框停靠在右侧
@@ -41,7 +41,7 @@ namespace IxneRix
                 {
                     if (App.IsRegeditKeyExit(reg_Key, "lastposition"))
                     {
-                        position = int.Parse(reg_Key.GetValue("lastposition").ToString());
+                        position = double.Parse(reg_Key.GetValue("lastposition").ToString());
                         // A stored value outside 0..screenWidth-100 is reset to 0, so the check
                         // below then accepts it and the bar lands at the left edge. Example: width
                         // 1920, stored 1850 > 1820 → 0.
