@@ -208,7 +208,7 @@ namespace IxneRix
             for (int i = m_messageList.Count - 1; i >= 0; i--)
             {
                 tagMessageData msg = m_messageList[i];
-                if (msg.packageName == message.packageName)
+                if (message.IsSMS() ? msg.phonenumber == message.phonenumber : msg.packageName == message.packageName)
                 {
                     RemoveMessage(i);
                     TopBarFunctions.DeleteNotification(msg);
