@@ -211,6 +211,8 @@ namespace IxneRix
                 ListScrollView.ScrollToTop();
 
                 RemoveAllChild(false);
+                // Changes queued while the last list faded out are already in the data.
+                m_itemEventQueue = new ConcurrentQueue<ItemEventObj>();
 
                 CalculateWindowHeight();
 
