@@ -77,7 +77,7 @@ namespace IxneRix
         {
             Point relativePoint = e.GetPosition((IInputElement)this);
             IntPtr mWindowHandle = new WindowInteropHelper(this).Handle;
-            if (relativePoint.Y <= 36)
+            if (relativePoint.Y <= 36 && e.LeftButton == MouseButtonState.Pressed)
             {
                 this.Cursor = System.Windows.Input.Cursors.Arrow;
                 // Sending WM_SYSCOMMAND with SC_MOVE plus HTCAPTION starts the system move loop.
