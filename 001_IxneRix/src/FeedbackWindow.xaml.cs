@@ -79,7 +79,7 @@ namespace IxneRix
             // window; otherwise an empty string is sent.
             if(Application.Current.MainWindow is LoginWindow)
             {
-                survey.Add("username", (Application.Current.MainWindow as LoginWindow).curUsername);
+                survey.Add("username", (Application.Current.MainWindow as LoginWindow).curUsername ?? "");
             }
             else
             {
