@@ -467,6 +467,7 @@ namespace IxneRix
 
                 messageBox.SetButton(1, Properties.Resources.XPHONE_SETTING_CLOSETOCLOSE);
                 messageBox.SetButton(2, Properties.Resources.XPHONE_MINIMIZE_TXT);
+                messageBox.SetButton(3, Properties.Resources.XPHONE_NOMORE_REMINDER);
 
                 messageBox.ShowDialog();
 
