@@ -372,6 +372,17 @@ namespace IxneRix
                     return true;
                 }
             }
+            // SMS notifications are kept in m_smsNtfList, so a plain SMS also clears the first
+            // recorded one with the same content there.
+            for (int i = 0; message.IsSMS() && i < m_smsNtfList.Count; i++)
+            {
+                tagMessageData smsntf = m_smsNtfList[i];
+                if (CompareByContent(ref smsntf, ref message))
+                {
+                    m_smsNtfList.RemoveAt(i);
+                    return true;
+                }
+            }
             return true;
         }
 
