@@ -140,8 +140,7 @@ namespace IxneRix
                         jw.WritePropertyName("url");
                         jw.WriteValue(f.contentUrl);
                         jw.WritePropertyName("time");
-                        DateTime dt = DateTime.Now;
-                        jw.WriteValue(dt.Year + "-" + dt.Month.ToString("D2") + "-" + dt.Day);
+                        jw.WriteValue(f.favoriteTime);
                         jw.WritePropertyName("type");
                         // The enum name is written as text so GetAttributeEnumValue can parse it
                         // back by name.
@@ -169,6 +168,9 @@ namespace IxneRix
         {
             try
             {
+                // The date it was added on is kept through later saves.
+                DateTime dt = DateTime.Now;
+                message.favoriteTime = dt.Year + "-" + dt.Month.ToString("D2") + "-" + dt.Day;
                 // A null deviceid throws here, and the method then returns false.
                 if (favoriateDic.ContainsKey(deviceid))
                 {

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Text.RegularExpressions;
 using Xunit;
 
 namespace IxneRix.Tests
@@ -144,6 +145,13 @@ namespace IxneRix.Tests
             Assert.True(restarted.DeleteFavoriteNtf(favourite));
             Assert.False(restarted.IsNtfFavorited(favourite));
             Assert.Empty(PairedManager().GetFavoriteNtfList());
+
+            // A later save keeps the date each favourite was added on.
+            Assert.True(restarted.AddFavoriteNtf(favourite));
+            string file = ConfigFile("FavoriteNotification.json");
+            File.WriteAllText(file, Regex.Replace(File.ReadAllText(file), "\"time\": \"[^\"]*\"", "\"time\": \"2020-01-05\""));
+            Assert.True(PairedManager().AddFavoriteNtf(Message("2", "lunch")));
+            Assert.Equal("2020-01-05", PairedManager().GetFavoriteNtfList()[0].favoriteTime);
         }
 
         [Theory]
