@@ -92,6 +92,12 @@ namespace IxneRix.Tests
             Assert.Equal(0, manager.MessageCount());
             Assert.Equal(2, manager.SMSNtfCount());
             Assert.Equal("b", manager.GetSMSNtfMessage(0).Value.messageContent);
+
+            // The SMS itself then clears the notification that announced it.
+            tagMessageData sms = Message("3", "b", MessageType.SMS);
+            Assert.True(manager.SMSHandle(ref sms));
+            Assert.Equal("c", manager.GetSMSNtfMessage(0).Value.messageContent);
+            Assert.Equal(1, manager.SMSNtfCount());
         }
 
         [Fact]
