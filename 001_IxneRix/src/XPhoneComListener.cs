@@ -57,7 +57,7 @@ namespace IxneRix
             }
         }
 
-        protected void SetEmpty(string str)
+        protected void SetEmpty(ref string str)
         {
             if (str == null)
             {
@@ -72,16 +72,16 @@ namespace IxneRix
         public void OnMessage(string message, ref XPhoneTransportComLib.Message msg)
         {
             App.WriteLog("XPhoneComListener:: OnMessage. ", Log.MsgType.Information);
-            SetEmpty(msg.cmd);
-            SetEmpty(msg.err);
-            SetEmpty(msg.id);
-            SetEmpty(msg.incontact);
-            SetEmpty(msg.bs);
-            SetEmpty(msg.number);
-            SetEmpty(msg.read);
-            SetEmpty(msg.status);
-            SetEmpty(msg.time);
-            SetEmpty(msg.token);
+            SetEmpty(ref msg.cmd);
+            SetEmpty(ref msg.err);
+            SetEmpty(ref msg.id);
+            SetEmpty(ref msg.incontact);
+            SetEmpty(ref msg.bs);
+            SetEmpty(ref msg.number);
+            SetEmpty(ref msg.read);
+            SetEmpty(ref msg.status);
+            SetEmpty(ref msg.time);
+            SetEmpty(ref msg.token);
 
             tagMessageData mdata = new tagMessageData();
 
@@ -152,7 +152,9 @@ namespace IxneRix
                     }
 
                     // Both branches deliver the same entry. A single SMS always clears a pending
-                    // full-snapshot flag.
+                    // full-snapshot flag. With no board window yet, the SMS is dropped.
+                    if (App.twb == null)
+                        return;
                     if (bCompareNoti == true)
                     {
                         App.twb.RecvMessageData(mdata);
@@ -243,18 +245,18 @@ namespace IxneRix
         protected void ShowNotification(XPhoneTransportComLib.Notification notification)
         {
             App.WriteLog("XPhoneComListener::ShowNotification  : Enter.", Log.MsgType.Information);
-            SetEmpty(notification.cmd);
-            SetEmpty(notification.desc);
-            SetEmpty(notification.err);
-            SetEmpty(notification.icon);
-            SetEmpty(notification.id);
-            SetEmpty(notification.notificationID);
-            SetEmpty(notification.packageName);
-            SetEmpty(notification.SMS);
-            SetEmpty(notification.time);
-            SetEmpty(notification.title);
-            SetEmpty(notification.token);
-            SetEmpty(notification.type);
+            SetEmpty(ref notification.cmd);
+            SetEmpty(ref notification.desc);
+            SetEmpty(ref notification.err);
+            SetEmpty(ref notification.icon);
+            SetEmpty(ref notification.id);
+            SetEmpty(ref notification.notificationID);
+            SetEmpty(ref notification.packageName);
+            SetEmpty(ref notification.SMS);
+            SetEmpty(ref notification.time);
+            SetEmpty(ref notification.title);
+            SetEmpty(ref notification.token);
+            SetEmpty(ref notification.type);
 
 
             tagMessageData mdata = new tagMessageData();
@@ -290,22 +292,22 @@ namespace IxneRix
             App.WriteLog("XPhoneComListener::ShowNotification (List) : Enter.", Log.MsgType.Information);
 
             List<tagMessageData> mdatalist = new List<tagMessageData>();
-            tagMessageData mdata = new tagMessageData();
             for (int i = 0; i < notification.Count; i++)
             {
+                tagMessageData mdata = new tagMessageData();
                 XPhoneTransportComLib.Notification noti = (XPhoneTransportComLib.Notification)notification[i];
-                SetEmpty(noti.cmd);
-                SetEmpty(noti.desc);
-                SetEmpty(noti.err);
-                SetEmpty(noti.icon);
-                SetEmpty(noti.id);
-                SetEmpty(noti.notificationID);
-                SetEmpty(noti.packageName);
-                SetEmpty(noti.SMS);
-                SetEmpty(noti.time);
-                SetEmpty(noti.title);
-                SetEmpty(noti.token);
-                SetEmpty(noti.type);
+                SetEmpty(ref noti.cmd);
+                SetEmpty(ref noti.desc);
+                SetEmpty(ref noti.err);
+                SetEmpty(ref noti.icon);
+                SetEmpty(ref noti.id);
+                SetEmpty(ref noti.notificationID);
+                SetEmpty(ref noti.packageName);
+                SetEmpty(ref noti.SMS);
+                SetEmpty(ref noti.time);
+                SetEmpty(ref noti.title);
+                SetEmpty(ref noti.token);
+                SetEmpty(ref noti.type);
                 //Error
                 if ((noti.err != null) && (noti.err != ""))
                 {
@@ -383,7 +385,8 @@ namespace IxneRix
                        
                         if (noti.cmd == "kDeleteNotification")
                         {
-                            App.twb.DeleteMessageData(mdata);
+                            if (App.twb != null)
+                                App.twb.DeleteMessageData(mdata);
                         }
                         else
                         {
@@ -399,7 +402,9 @@ namespace IxneRix
             }
 
             // The flag is cleared after the handoff, so the next batch is treated as incremental
-            // again.
+            // again. With no board window yet, the batch is dropped and the flag stays set.
+            if (App.twb == null)
+                return;
             if (bCompareNoti == true)
             {
                 App.twb.RecvMessageData(mdatalist, true);
@@ -470,7 +475,7 @@ namespace IxneRix
                 // Falls back to the nickname when the username is null or empty.
                 string name = (AccountInfo.username != null && AccountInfo.username != "") ? AccountInfo.username : AccountInfo.nickname;
                 string LoginType = AccountInfo.type;
-                _lp.SetAccountInfo(name.Trim(), LoginType);
+                _lp.SetAccountInfo(name == null ? "" : name.Trim(), LoginType);
             }
 
         }
