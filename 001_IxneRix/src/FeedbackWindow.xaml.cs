@@ -64,7 +64,8 @@ namespace IxneRix
             // thread so the UI does not wait.
             this.Hide();
 					
-            survey.Clear();
+            // Each submit fills a fresh dictionary, so an earlier upload thread keeps its own.
+            Dictionary<string, object> data = survey = new Dictionary<string,object>();
             // Each checkbox adds its x:Name as the key with 1 or 0, e.g. "ConnFail" = 1 when
             // ticked.
             survey.Add(ConnFail.Name, bConnFail ? 1 : 0);
@@ -107,7 +108,7 @@ namespace IxneRix
                         ZipFileHelper.ZipDirectory(xphone1, logfile);
                         if (File.Exists(logfile))
                         {
-                            CommonFunctions.HttpUploadFile(App.prefixOfServer + "/feedback/publish", logfile, survey);
+                            CommonFunctions.HttpUploadFile(App.prefixOfServer + "/feedback/publish", logfile, data);
                             File.Delete(logfile);
                             // A failure to delete the copied folder is ignored.
                             try { Directory.Delete(xphone1, true); }
