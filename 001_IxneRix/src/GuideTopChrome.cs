@@ -55,6 +55,8 @@ namespace IxneRix
             if (cancelButton != null)
             {
                 cancelButton.Click += new RoutedEventHandler(cancelButton_Click);
+                // AllowCancel may have been set before the template gave the part.
+                cancelButton.Visibility = AllowCancel ? Visibility.Visible : Visibility.Collapsed;
             }
 
             radio1 = GetTemplateChild("PART_Radio1") as Button;
@@ -183,8 +185,8 @@ namespace IxneRix
         }
 
         /// <summary>
-        /// Only radio1's image is read: visible means radio1, any other state means radio2. Returns
-        /// null when there is no radio1 part.
+        /// Only radio1's image is read: visible, or no image in the template, means radio1 (the
+        /// default Click); any other state means radio2. Returns null when there is no radio1 part.
         /// </summary>
         private Button whichChecked()
         {
@@ -195,7 +197,7 @@ namespace IxneRix
             {
                 radio1Image = radio1.Template.FindName("PART_Radio1Choose", radio1) as Image;
 
-                if (radio1Image.Visibility == Visibility.Visible)
+                if (radio1Image == null || radio1Image.Visibility == Visibility.Visible)
                 {
                     retBtn = radio1;
                 }
