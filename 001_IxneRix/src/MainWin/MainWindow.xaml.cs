@@ -9,8 +9,8 @@ namespace IxneRix
 {
     public partial class MainWindow : Window
     {
-        private RotateTransform rotationTrans = null;
-        private ScaleTransform scaleTrans = null;
+        private RotateTransform rotationTrans = new RotateTransform();
+        private ScaleTransform scaleTrans = new ScaleTransform();
 
         /// <summary>
         /// Each call appends one more merged dictionary. WPF searches merged dictionaries from last
@@ -54,6 +54,7 @@ namespace IxneRix
 
         private void MainWindow_Loaded(object sender, RoutedEventArgs e)
         {
+            this.SpinLogo.RenderTransform = new TransformGroup { Children = { this.scaleTrans, this.rotationTrans } };
             //1.旋转变化
             var animation = new EaseMoveAnimation
             {
@@ -62,8 +63,8 @@ namespace IxneRix
                 Duration = TimeSpan.FromSeconds(2)
 
             };
-            // Finishing the spin shows the login window again and adds another Tick handler to the
-            // same timer.
+            // Finishing the spin shows the login window again and restarts the same timer with its
+            // single Tick handler.
             animation.Completed += new EventHandler(Launch_LoginWindow);
 
             // Both transforms must be assigned before this handler runs, because it dereferences
@@ -100,6 +101,7 @@ namespace IxneRix
             lw.Show();  //显示登录窗口、
 
             // The window closes on the first tick, about 0.2 s after the login window is shown.
+            tm.Tick -= new EventHandler(tm_Tick);
             tm.Tick += new EventHandler(tm_Tick);
             tm.Interval = TimeSpan.FromSeconds(0.2);
             tm.Start();
@@ -108,6 +110,7 @@ namespace IxneRix
 
         void tm_Tick(object sender, EventArgs e)
         {
+            tm.Stop();
             this.Close();
         }
 
