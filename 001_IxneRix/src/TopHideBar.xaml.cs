@@ -15,8 +15,8 @@ namespace IxneRix
     public partial class TopHideBar : Window
     {
         /// <summary>
-        /// One-shot hover delay. It starts on MouseEnter and is stopped at the top of tm_Tick, so
-        /// it fires once 0.5 s after entry.
+        /// One-shot hover delay. It starts on MouseEnter and is stopped on MouseLeave, on close and
+        /// at the top of tm_Tick, so it fires once 0.5 s after an entry that lasts.
         /// </summary>
         private DispatcherTimer m_timer = new DispatcherTimer();
         private TopBarManager m_topBarManager;
@@ -87,6 +87,7 @@ namespace IxneRix
         private void Window_MouseLeave(object sender, MouseEventArgs e)
         {
             TopBarFunctions.LOG("TopHideBar::Window_MouseLeave", Log.MsgType.Information);
+            m_timer.Stop();
             m_bMoving = false;
             if (!m_bBreathing)
             {
@@ -106,6 +107,7 @@ namespace IxneRix
             // Removal works with a new delegate instance because delegates compare by target and
             // method.
             m_timer.Tick -= new EventHandler(tm_Tick);
+            m_timer.Stop();
         }
 
         public void BeginBreath()
