@@ -875,8 +875,8 @@ namespace IxneRix
         /// <summary>
         /// The worker polls every 10 ms and applies queued changes only once m_bShowed is set. This
         /// way adds and removes that arrive during the opening animation wait until the last item
-        /// has loaded. Dispatcher.Invoke blocks until the UI thread has run each change, so changes
-        /// are applied one at a time and in queue order.
+        /// has loaded. Dispatcher.BeginInvoke queues each change for the UI thread, which runs them
+        /// in queue order; the worker never waits on the UI thread, so closing can join it.
         /// </summary>
         private void DoChangeThread()
         {
@@ -889,14 +889,14 @@ namespace IxneRix
                     {
                         if (item.changeType == 0)
                         {
-                            this.Dispatcher.Invoke(new Action(()=>
+                            this.Dispatcher.BeginInvoke(new Action(()=>
                             {
                                 AddItem(item.itemIndex, item.dataIndex);
                             }));
                         }
                         else
                         {
-                            this.Dispatcher.Invoke(new Action(()=>
+                            this.Dispatcher.BeginInvoke(new Action(()=>
                             {
                                 DeleteItem(item.itemIndex);
                             }));
