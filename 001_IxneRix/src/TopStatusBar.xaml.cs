@@ -180,7 +180,8 @@ namespace IxneRix
                     m_hideAnimation.Completed += delegate
                     {
                         // m_bShowing stays true until the fade ends, so a ShowWindowAnimtaion call
-                        // during the fade does not reopen the window.
+                        // during the fade does not reopen the window; the message it queued is
+                        // shown once the fade has ended.
                         Hide();
                         m_bShowing = false;
 
@@ -191,6 +192,11 @@ namespace IxneRix
                             {
                                 App.twb.BeginTopbarBreath();
                             }
+                        }
+
+                        if (m_messageList.Count > 0)
+                        {
+                            ShowWindowAnimtaion();
                         }
                     };
                 }
