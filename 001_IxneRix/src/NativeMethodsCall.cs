@@ -4,7 +4,7 @@ using System.Runtime.InteropServices;
 namespace IxneRix
 {
     /// <summary>
-    /// The user32 calls, structs and constants the windows use.
+    /// The user32 and gdi32 calls, structs and constants the windows use.
     /// </summary>
     public static class NativeMethodsCall
     {
@@ -37,6 +37,10 @@ namespace IxneRix
 
         [DllImport("user32.dll")]
         public static extern int GetDoubleClickTime();
+
+        [DllImport("gdi32.dll")]
+        [return: MarshalAs(UnmanagedType.Bool)]
+        public static extern bool DeleteObject(IntPtr hObject);
 
         [DllImport("user32.dll", CharSet = CharSet.Auto)]
         public static extern IntPtr SendMessage(IntPtr hWnd, int msg, IntPtr wParam, IntPtr lParam);

@@ -74,6 +74,7 @@ namespace IxneRix
                     string guide = key.GetValue("guideShow").ToString();
                     if (int.Parse(guide) == 1)
                     {
+                        key.Close();
                         return true;
                     }                    
                 }
@@ -103,7 +104,16 @@ namespace IxneRix
                 {
                     //复制屏幕图像到分配的内存空间
                     bmpGraphics.CopyFromScreen(0, 0, 0, 0, screenBmp.Size);
-                    return System.Windows.Interop.Imaging.CreateBitmapSourceFromHBitmap(screenBmp.GetHbitmap(), IntPtr.Zero, System.Windows.Int32Rect.Empty, System.Windows.Media.Imaging.BitmapSizeOptions.FromEmptyOptions());
+                    // The GDI bitmap is only the copy's source, so it is deleted once copied.
+                    IntPtr hBitmap = screenBmp.GetHbitmap();
+                    try
+                    {
+                        return System.Windows.Interop.Imaging.CreateBitmapSourceFromHBitmap(hBitmap, IntPtr.Zero, System.Windows.Int32Rect.Empty, System.Windows.Media.Imaging.BitmapSizeOptions.FromEmptyOptions());
+                    }
+                    finally
+                    {
+                        NativeMethodsCall.DeleteObject(hBitmap);
+                    }
 
                 }                
             }
