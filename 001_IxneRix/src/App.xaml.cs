@@ -74,7 +74,7 @@ namespace IxneRix
                         System.Diagnostics.Process result = System.Diagnostics.Process.Start(psi);
                         if (result != null)
                         {
-                            return null;
+                            return result;
                         }
                     }
                     catch (System.Exception)
@@ -212,11 +212,11 @@ namespace IxneRix
                     IntPtr ptr = Marshal.AllocHGlobal(dcontrol_size);
                     Marshal.StructureToPtr(dcontrol, ptr, true);
                     Marshal.Copy(ptr, arr, 0, dcontrol_size);
+                    Marshal.FreeHGlobal(ptr);
 
                     npcs.Write(arr, 0, arr.Length);
                     npcs.Flush();
                     npcs.Close();
-                    Marshal.FreeHGlobal(ptr);
                 }
             }
             catch (TimeoutException)
@@ -301,7 +301,7 @@ namespace IxneRix
             try
             {
 
-                subkey = hkey.CreateSubKey(path);
+                hkey.CreateSubKey(path).Close();
                 subkey = hkey.OpenSubKey(path, true);
             }
             catch (Exception ex)
@@ -322,7 +322,7 @@ namespace IxneRix
             RegistryKey subkey = null;
             try
             {
-                subkey = hkey.CreateSubKey("software\\Evritra\\XPhone");
+                hkey.CreateSubKey("software\\Evritra\\XPhone").Close();
                 subkey = hkey.OpenSubKey("software\\Evritra\\XPhone", true);
             }
             catch (Exception ex)
@@ -339,18 +339,22 @@ namespace IxneRix
         {
             RegistryKey hkey = root;
             RegistryKey subkey = hkey.OpenSubKey(subKey);
+            if (subkey == null)
+            {
+                return false;
+            }
 
             string[] names = subkey.GetValueNames();
             foreach (string s in names)
             {
                 if (s == valueName)
                 {
-                    hkey.Close();
+                    subkey.Close();
                     return true;
                 }
             }
 
-            hkey.Close();
+            subkey.Close();
             return false;
         }
         /// <summary>
@@ -403,7 +407,10 @@ namespace IxneRix
                 #region reset leftbar to tray icon
                 Microsoft.Win32.RegistryKey currentUserKey = App.OpenXPhoneRegKey();
                 if (currentUserKey != null)
+                {
                     currentUserKey.SetValue("lastposition", TopBarManager.LeftOfHideBar);
+                    currentUserKey.Close();
+                }
                 #endregion
 
                 if (notifyIcon != null)
