@@ -616,8 +616,8 @@ namespace IxneRix
         }
             
         /// <summary>
-        /// Start errors are swallowed, and the returned Process is null whether or not the start
-        /// succeeded.
+        /// Start errors are logged, not thrown, and the returned Process is null when the start
+        /// failed.
         /// </summary>
         public static Process ProcessStart(string fileName, string command, bool hideWindow)
         {
@@ -631,11 +631,11 @@ namespace IxneRix
                 }
                 try
                 {
-                    Process.Start(startInfo);
+                    process = Process.Start(startInfo);
                 }
                 catch (Exception ex)
                 {
-
+                    App.WriteLog("MessageListHeader::ProcessStart " + fileName + " error:" + ex.Message, Log.MsgType.Error);
                 }
             }
             return process;
@@ -667,10 +667,10 @@ namespace IxneRix
                     IntPtr ptr = Marshal.AllocHGlobal(length);
                     Marshal.StructureToPtr(ctl, ptr, true);
                     Marshal.Copy(ptr, arr, 0, length);
+                    Marshal.FreeHGlobal(ptr);
                     pipe.Write(arr, 0, arr.Length);
                     pipe.Flush();
                     pipe.Close();
-                    Marshal.FreeHGlobal(ptr);
                 }
             }
             catch (TimeoutException ex)
