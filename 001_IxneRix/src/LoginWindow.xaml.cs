@@ -358,10 +358,7 @@ namespace IxneRix
                     info.WindowStyle = ProcessWindowStyle.Hidden;
                     try
                     {
-                        if (Process.Start(info) != null)
-                        {
-                            return null;
-                        }
+                        return Process.Start(info);
                     }
                     catch (Exception)
                     {
@@ -699,12 +696,11 @@ namespace IxneRix
                     IntPtr ptr = Marshal.AllocHGlobal(size);
                     Marshal.StructureToPtr(ctrl, ptr, true);
                     Marshal.Copy(ptr, bf, 0, size);
+                    Marshal.FreeHGlobal(ptr);
                     pipe.Write(bf, 0, bf.Length);
 
                     pipe.Flush();
                     pipe.Close();
-
-                    Marshal.FreeHGlobal(ptr);
                 }
             }
             catch (TimeoutException)
@@ -854,7 +850,8 @@ namespace IxneRix
 
         private void LoginWin_KeyUp_1(object sender, System.Windows.Input.KeyEventArgs e)
         {
-            if (e.Key == Key.Enter)
+            // Enter acts only where the login button itself could be clicked.
+            if (e.Key == Key.Enter && Login_Btn.IsEnabled && Login_Btn.IsVisible)
             {
                 Login_Btn_Click(Login_Btn, e);
             }
