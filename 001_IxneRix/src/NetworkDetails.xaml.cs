@@ -20,7 +20,7 @@ namespace IxneRix
             _desc = desc;
             // Strength is read as a percentage and mapped to icon level 1–4. For example, 45 gives
             // 0.45 and level 3. Zero, negative or above 100 gives level 0.
-            float rate = (float)(strength / 100.0);
+            double rate = strength / 100.0;
             if (rate > 0 && rate <= 0.1)
                 _strength = 1;
             if (rate > 0.1 && rate <= 0.3)
