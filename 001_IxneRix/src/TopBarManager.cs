@@ -61,6 +61,7 @@ namespace IxneRix
                         // bar's XAML width.
                         LeftOfHideBar = screenWidth - 160 - 90;
                     }
+                    reg_Key.Close();
                 }
                 else
                 {
@@ -199,8 +200,9 @@ namespace IxneRix
                     m_dataManager.PhoneInfo = info;
                 }
             }
-            catch (Exception)
+            catch (Exception e)
             {
+                TopBarFunctions.LOG("TopBarManager::SetPhoneInfo error:" + e.Message, Log.MsgType.Error);
             }
         }
 
@@ -213,8 +215,9 @@ namespace IxneRix
                     m_dataManager.Status = status;
                 }
             }
-            catch (Exception)
+            catch (Exception e)
             {
+                TopBarFunctions.LOG("TopBarManager::SetConnectStatus error:" + e.Message, Log.MsgType.Error);
             }
         }
 
