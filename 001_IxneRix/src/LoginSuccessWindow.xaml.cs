@@ -115,9 +115,10 @@ namespace IxneRix
         {
             Microsoft.Win32.RegistryKey cu = Microsoft.Win32.Registry.CurrentUser;
             // CreateSubKey makes sure the key exists before OpenSubKey asks for write access.
-            Microsoft.Win32.RegistryKey software = cu.CreateSubKey("software\\Evritra\\XPhone");
-            software = cu.OpenSubKey("software\\Evritra\\XPhone", true);
+            cu.CreateSubKey("software\\Evritra\\XPhone").Close();
+            Microsoft.Win32.RegistryKey software = cu.OpenSubKey("software\\Evritra\\XPhone", true);
             software.SetValue("closesupressed", b ? 1 : 0);
+            software.Close();
             return;
         }
         /// <summary>
@@ -364,6 +365,7 @@ namespace IxneRix
             {
                 _dm.UpdateVersionHandler -= this.ShowRedNewVersionDot;
             }
+            notifyIcon.TrayBalloonTipClicked -= new System.Windows.RoutedEventHandler(this.onTrayBalloonTipClicked);
         }
     }
 }
