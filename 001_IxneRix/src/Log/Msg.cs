@@ -40,7 +40,7 @@ namespace IxneRix.Log
             this.text = t;
         }
 
-        public string ToString()
+        public override string ToString()
         {
             return this.datetime.ToString() + "\t" + this.text + "\n";
         }
