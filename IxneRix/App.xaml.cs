@@ -101,8 +101,8 @@ namespace IxneRix
             UILog = new Log.Log(logPath, LogType.Daily);
             UILog.CleanLogFiles();
 
-            XPhoneComLib = new XPhoneTransportComLib.XPhoneTransportCom() as XPhoneTransportComLib.IXPhoneTransportCom;
-            XPhoneComCallBack = new XPhoneComListener() as XPhoneTransportComLib.IXPhoneTransportListenerCom;
+            XPhoneComLib = new XPhoneTransportComLib.XPhoneTransportCom();
+            XPhoneComCallBack = new XPhoneComListener();
             // The listener is registered before Initialize, so it is in place when the transport
             // starts.
             XPhoneComLib.RegisterListener(XPhoneComCallBack);

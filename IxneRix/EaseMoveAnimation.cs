@@ -42,8 +42,8 @@ namespace IxneRix
         /// </summary>
         protected override double GetCurrentValueCore(double defaultOriginValue, double defaultDestinationValue, AnimationClock animationClock)
         {
-            double from = From == null ? defaultOriginValue : (double)From.Value;
-            double to = To == null ? defaultDestinationValue : (double)To.Value;
+            double from = From == null ? defaultOriginValue : From.Value;
+            double to = To == null ? defaultDestinationValue : To.Value;
             double total = to - from;
             return (total / 2) * ( 1 - Math.Cos(Math.PI * animationClock.CurrentProgress.Value)) + from;
         }

@@ -683,8 +683,7 @@ namespace IxneRix
         {
             if (App.twb != null)
             {
-                TopBarManager twb = (TopBarManager)(App.twb);
-                tagPhoneInfo phoneInfo = twb.GetDataManager().PhoneInfo;
+                tagPhoneInfo phoneInfo = App.twb.GetDataManager().PhoneInfo;
                 NetworkDetails network = new NetworkDetails(phoneInfo.netType, phoneInfo.wifiSignalStrength, phoneInfo.wifiSSID);
                 network.ShowDialog();
             }

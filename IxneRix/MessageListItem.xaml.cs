@@ -490,7 +490,7 @@ namespace IxneRix
             if (bFavorite)
             {
                 FavoriteImage.Source = new BitmapImage(new Uri("../images/icon_favorite_3.png", UriKind.Relative));
-                FavoriteLable.Content = (string)Properties.Resources.XPHONE_REMOVE_FAVORITE;
+                FavoriteLable.Content = Properties.Resources.XPHONE_REMOVE_FAVORITE;
             }
             else
             {
@@ -498,7 +498,7 @@ namespace IxneRix
                 // favourited item always uses icon_favorite_3.
                 string sourceStr = bMouseEnter ? "../images/icon_favorite_2.png" : "../images/icon_favorite_1.png";
                 FavoriteImage.Source = new BitmapImage(new Uri(sourceStr, UriKind.Relative));
-                FavoriteLable.Content = (string)Properties.Resources.XPHONE_ADD_FAVORITE;
+                FavoriteLable.Content = Properties.Resources.XPHONE_ADD_FAVORITE;
             }
         }
         #endregion

@@ -477,7 +477,6 @@ namespace IxneRix
                     MessageListItem item = ListItems.Children[i] as MessageListItem;
                     if (item != null)
                     {
-                        item = ListItems.Children[i] as MessageListItem;
                         item.Index += 1;
                         item.IsMoveItemDown = true;
                         item.Animation.AnimationFrom = item.Animation.AnimationTo;

@@ -75,7 +75,7 @@ namespace IxneRix
 
         private void OnWindowMouseMove(object sender, MouseEventArgs e)
         {
-            Point relativePoint = e.GetPosition((IInputElement)this);
+            Point relativePoint = e.GetPosition(this);
             IntPtr mWindowHandle = new WindowInteropHelper(this).Handle;
             if (relativePoint.Y <= 36 && e.LeftButton == MouseButtonState.Pressed)
             {

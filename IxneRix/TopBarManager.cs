@@ -35,7 +35,7 @@ namespace IxneRix
                 Microsoft.Win32.RegistryKey reg_Key = App.OpenXPhoneRegKey();
                 //悬浮框停靠在右侧
                 double screenWidth = System.Windows.SystemParameters.PrimaryScreenWidth;
-                double position = 0l;
+                double position = 0;
 
                 if (reg_Key != null)
                 {
@@ -386,7 +386,7 @@ namespace IxneRix
 
             if (m_netWorkWarning != null)
             {
-                ((System.Windows.Window)m_netWorkWarning).Show();
+                m_netWorkWarning.Show();
                 m_netWorkWarning.Topmost = true;
             }
         }
