@@ -99,8 +99,7 @@ namespace IxneRix
             MainMenu mainmenu = new MainMenu();
             if (_dm != null)
             {
-                tagUpdateInfo t = _dm.VersionUpdateInfo;
-                mainmenu.NewVersion = t;
+                mainmenu.NewVersion = _dm.VersionUpdateInfo;
             }
             b.ContextMenu = mainmenu;
             b.ContextMenu.IsOpen = true;
@@ -222,20 +221,19 @@ namespace IxneRix
         //按钮时间
         private void tm_Tick(object sender, EventArgs e)
         {
-            Button _SignOut_Btn = SignOut_Btn;
             // Re-enables the sign-out button and swaps its text between the connect and disconnect
             // labels. Text matching neither label is left unchanged.
-            _SignOut_Btn.IsEnabled = true;
+            SignOut_Btn.IsEnabled = true;
 
-            if (_SignOut_Btn.Content.Equals(Properties.Resources.XPHONE_DISCONN_BTN_TEXT))
+            if (SignOut_Btn.Content.Equals(Properties.Resources.XPHONE_DISCONN_BTN_TEXT))
             {
 
-                _SignOut_Btn.Content = Properties.Resources.XPHONE_CONN_BTN_TEXT;
+                SignOut_Btn.Content = Properties.Resources.XPHONE_CONN_BTN_TEXT;
             }
-            else if (_SignOut_Btn.Content.Equals(Properties.Resources.XPHONE_CONN_BTN_TEXT))
+            else if (SignOut_Btn.Content.Equals(Properties.Resources.XPHONE_CONN_BTN_TEXT))
             {
 
-                _SignOut_Btn.Content = Properties.Resources.XPHONE_DISCONN_BTN_TEXT;
+                SignOut_Btn.Content = Properties.Resources.XPHONE_DISCONN_BTN_TEXT;
             }
             tm.Stop();
             tm = new DispatcherTimer();

@@ -393,8 +393,7 @@ namespace IxneRix
             MainMenu mm = new MainMenu();
             if (_dm != null)
             {
-                tagUpdateInfo tui = _dm.VersionUpdateInfo;
-                mm.NewVersion = tui;
+                mm.NewVersion = _dm.VersionUpdateInfo;
             }
 
             btn.ContextMenu = mm;

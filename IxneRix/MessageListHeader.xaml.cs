@@ -96,9 +96,8 @@ namespace IxneRix
             TopBarFunctions.LOG("MessageListHeader::DataChange_VersionUpdateInfo",Log.MsgType.Information);
             if (m_dataManager != null)
             {
-                tagUpdateInfo testUpdatInfo = m_dataManager.VersionUpdateInfo;
                 // The new-version dot shows only when hasNewVer is set.
-                newVersion.Visibility = (testUpdatInfo.hasNewVer) ? Visibility.Visible : Visibility.Hidden;
+                newVersion.Visibility = (m_dataManager.VersionUpdateInfo.hasNewVer) ? Visibility.Visible : Visibility.Hidden;
             }
         }
 
@@ -222,8 +221,7 @@ namespace IxneRix
                 this.FileManagerBtn.IsEnabled = true;
                 this.FileManagerBtn.Opacity = 1;
 
-                tagUpdateInfo testUpdatInfo = m_dataManager.VersionUpdateInfo;
-                newVersion.Visibility = (testUpdatInfo.hasNewVer) ? Visibility.Visible : Visibility.Hidden;
+                newVersion.Visibility = (m_dataManager.VersionUpdateInfo.hasNewVer) ? Visibility.Visible : Visibility.Hidden;
 
                 // Evaluated once at load; later changes to the message count do not update it
                 // here.
@@ -342,8 +340,7 @@ namespace IxneRix
             MainMenu menu = new MainMenu();
             if (m_dataManager != null)
             {
-                var version = m_dataManager.VersionUpdateInfo;
-                menu.NewVersion = version;
+                menu.NewVersion = m_dataManager.VersionUpdateInfo;
             }
             this.menuBtn.ContextMenu = menu;
             this.menuBtn.ContextMenu.IsOpen = true;

@@ -542,11 +542,10 @@ namespace IxneRix
                 MessageListItem messageItem = new MessageListItem(m_dataManager);
                 messageItem.Index = itemIndex;
 
-                double lenOffset = 0;
                 // Each item slides to its slot below the header. Index 2 lands at 94 + 2 × item
                 // height. Each step down starts 0.085 s later and lasts 0.043 s longer, so index 0
                 // begins at 0.085 s and index 4 at 0.425 s.
-                messageItem.Animation.AnimationTo = ITEM_BEGIN_POS + lenOffset + messageItem.Index * (messageItem.Height + ITEM_INTER);
+                messageItem.Animation.AnimationTo = ITEM_BEGIN_POS + messageItem.Index * (messageItem.Height + ITEM_INTER);
                 messageItem.Animation.AnimationDuration += (messageItem.Index + 1) * DURATION_INCRESE;
                 messageItem.Animation.AnimationBeginTime = (messageItem.Index + 1) * BEGINTIME_INCRESE;
 

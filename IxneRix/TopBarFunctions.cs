@@ -147,8 +147,7 @@ namespace IxneRix
             // Because ticks count from year 1, the result is added onto 1970-01-01.
             // Example: 0 becomes 1970-01-01 08:00.
             DateTime result = new DateTime(time * 10000 + 288000000000);
-            DateTime result2 = new DateTime(1970, 1, 1).AddTicks(result.Ticks);
-            return result2;
+            return new DateTime(1970, 1, 1).AddTicks(result.Ticks);
         }
 
         public static BitmapImage CacheImage(string imageUrl)
