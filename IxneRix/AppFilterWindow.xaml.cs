@@ -73,7 +73,7 @@ namespace IxneRix
         public void AddNewAppFilter(tagMessageData msg)
         {
             AppListItem li = null;
-            if ((int)msg.messageType == 0) //如果为sms
+            if (msg.messageType == MessageType.SMS) //如果为sms
             {
                 li = new AppListItem((msg.phonename != null && msg.phonename != "") ? msg.phonename : msg.phonenumber,
                     msg.iconUrl, msg.packageName, msg);

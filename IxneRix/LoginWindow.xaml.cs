@@ -536,12 +536,12 @@ namespace IxneRix
             //存配置
             if (bcheckbox1)
             {
-                key.SetValue("chksavepwd", int.Parse("1"));
-                key.SetValue("pwd", CommonFunctions.Encrypt(Text_Password.Password, "CHANGEME"));
+                key.SetValue("chksavepwd", 1);
+                key.SetValue("pwd", CommonFunctions.Encrypt(Text_Password.Password, CommonFunctions.ENCRYPT_KEY));
             }
             else
             {
-                key.SetValue("chksavepwd", int.Parse("0"));
+                key.SetValue("chksavepwd", 0);
                 key.SetValue("pwd", "");
             }
 
