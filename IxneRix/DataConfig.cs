@@ -64,7 +64,7 @@ namespace IxneRix
                     {
                         foreach (JObject value in items)
                         {
-                            String phonetoken = (String)value["deviceid"];
+                            String deviceid = (String)value["deviceid"];
                             JArray favoritelist = (JArray)value["items"];
                             List<tagMessageData> collection = new List<tagMessageData>();
                             // A device entry without "items" makes this loop throw, and the outer
@@ -88,7 +88,7 @@ namespace IxneRix
                             }
                             // A repeated or null deviceid throws here, so that device and every
                             // later one are not loaded.
-                            favoriateDic.Add(phonetoken, collection);
+                            favoriateDic.Add(deviceid, collection);
                         }
                     }
                 }
@@ -281,7 +281,7 @@ namespace IxneRix
                     {
                         foreach (JObject value in items)
                         {
-                            String phonetoken = (String)value["deviceid"];
+                            String deviceid = (String)value["deviceid"];
                             JArray filterlist = (JArray)value["items"];
                             List<tagMessageData> collection = new List<tagMessageData>();
                             foreach (JObject t in filterlist)
@@ -306,7 +306,7 @@ namespace IxneRix
                             }
                             // As with favourites, a duplicate or null deviceid throws and stops
                             // the read at that point.
-                            filterDic.Add(phonetoken, collection);
+                            filterDic.Add(deviceid, collection);
                         }
                     }
                 }

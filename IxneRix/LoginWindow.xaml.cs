@@ -251,11 +251,11 @@ namespace IxneRix
             string loginaccout = "";
             string loginaccoutpwd = "";
 
-            RegistryKey hklm = Microsoft.Win32.Registry.CurrentUser;
-            RegistryKey key = hklm.CreateSubKey("software\\Evritra\\XPhone");
-            key = hklm.OpenSubKey("software\\Evritra\\XPhone", true);
+            RegistryKey hkcu = Microsoft.Win32.Registry.CurrentUser;
+            RegistryKey key = hkcu.CreateSubKey("software\\Evritra\\XPhone");
+            key = hkcu.OpenSubKey("software\\Evritra\\XPhone", true);
 
-            if (App.IsRegeditKeyExit(hklm, "software\\Evritra\\XPhone", "recentusers"))
+            if (App.IsRegeditKeyExit(hkcu, "software\\Evritra\\XPhone", "recentusers"))
             {
                 recentusers = key.GetValue("recentusers").ToString();
             }
@@ -266,7 +266,7 @@ namespace IxneRix
             }
             Text_Username.Text = loginaccout;
 
-            if (App.IsRegeditKeyExit(hklm, "software\\Evritra\\XPhone", "pwd"))
+            if (App.IsRegeditKeyExit(hkcu, "software\\Evritra\\XPhone", "pwd"))
             {
                 loginaccoutpwd = key.GetValue("pwd").ToString();
                 if (loginaccoutpwd != "" && loginaccoutpwd != null)
@@ -275,7 +275,7 @@ namespace IxneRix
                 }
             }
 
-            if (App.IsRegeditKeyExit(hklm, "software\\Evritra\\XPhone", "chksavepwd"))
+            if (App.IsRegeditKeyExit(hkcu, "software\\Evritra\\XPhone", "chksavepwd"))
             {
                 int issavepwd = int.Parse(key.GetValue("chksavepwd").ToString());
                 if (1 == issavepwd)
@@ -283,7 +283,7 @@ namespace IxneRix
                 else ChkBox_SavePwd.IsChecked = false;
             }
 
-            if (App.IsRegeditKeyExit(hklm, "software\\Evritra\\XPhone", "autologin"))
+            if (App.IsRegeditKeyExit(hkcu, "software\\Evritra\\XPhone", "autologin"))
             {
                 int isautologin = int.Parse(key.GetValue("autologin").ToString());
                 if (1 == isautologin)
@@ -300,10 +300,10 @@ namespace IxneRix
 
         private void ReadLoginModel()
         {
-            RegistryKey hklm = Microsoft.Win32.Registry.CurrentUser;
-            RegistryKey key = hklm.CreateSubKey("software\\Evritra\\XPhone");
+            RegistryKey hkcu = Microsoft.Win32.Registry.CurrentUser;
+            RegistryKey key = hkcu.CreateSubKey("software\\Evritra\\XPhone");
 
-            if (App.IsRegeditKeyExit(hklm, "software\\Evritra\\XPhone", "startpage"))
+            if (App.IsRegeditKeyExit(hkcu, "software\\Evritra\\XPhone", "startpage"))
             {
                 int lastLoginMode = int.Parse(key.GetValue("startpage").ToString());
                 lastLoginMode = 0;
@@ -335,9 +335,9 @@ namespace IxneRix
 
         private void ReadGlobalConfig()
         {
-            RegistryKey hklm = Microsoft.Win32.Registry.CurrentUser;
-            RegistryKey key = hklm.CreateSubKey("software\\Evritra\\XPhone");
-            if(App.IsRegeditKeyExit(hklm, "software\\Evritra\\XPhone", "topBarOpenMode"))
+            RegistryKey hkcu = Microsoft.Win32.Registry.CurrentUser;
+            RegistryKey key = hkcu.CreateSubKey("software\\Evritra\\XPhone");
+            if(App.IsRegeditKeyExit(hkcu, "software\\Evritra\\XPhone", "topBarOpenMode"))
             {
                 int mode = int.Parse(key.GetValue("topBarOpenMode").ToString());
                 if (mode > 0)
@@ -406,9 +406,9 @@ namespace IxneRix
 
         private void RecordSupressPrompt(bool b)
         {
-            RegistryKey hklm = Microsoft.Win32.Registry.CurrentUser;
-            RegistryKey key = hklm.CreateSubKey("software\\Evritra\\XPhone");
-            key = hklm.OpenSubKey("software\\Evritra\\XPhone", true);
+            RegistryKey hkcu = Microsoft.Win32.Registry.CurrentUser;
+            RegistryKey key = hkcu.CreateSubKey("software\\Evritra\\XPhone");
+            key = hkcu.OpenSubKey("software\\Evritra\\XPhone", true);
             key.SetValue("closesupressed", b ? 1 : 0);
         }
 
@@ -423,12 +423,12 @@ namespace IxneRix
             //如果没有链接
             else
             {
-                RegistryKey hklm = Microsoft.Win32.Registry.CurrentUser;
-                RegistryKey key = hklm.CreateSubKey("software\\Evritra\\XPhone");
-                key = hklm.OpenSubKey("software\\Evritra\\XPhone", true);
+                RegistryKey hkcu = Microsoft.Win32.Registry.CurrentUser;
+                RegistryKey key = hkcu.CreateSubKey("software\\Evritra\\XPhone");
+                key = hkcu.OpenSubKey("software\\Evritra\\XPhone", true);
 
                 int closesupressed = 0;
-                if (App.IsRegeditKeyExit(hklm, "software\\Evritra\\XPhone", "closesupressed"))
+                if (App.IsRegeditKeyExit(hkcu, "software\\Evritra\\XPhone", "closesupressed"))
                 {
                     closesupressed = int.Parse(key.GetValue("closesupressed").ToString());
                 }
@@ -437,7 +437,7 @@ namespace IxneRix
                     //直接默认动作退出(0) OR 最小化(1)
                     int defClsBehavior = 0;
 
-                    if (App.IsRegeditKeyExit(hklm, "software\\Evritra\\XPhone", "CloseBehavior"))
+                    if (App.IsRegeditKeyExit(hkcu, "software\\Evritra\\XPhone", "CloseBehavior"))
                     {
                         defClsBehavior = int.Parse(key.GetValue("CloseBehavior").ToString());
                     }
@@ -493,12 +493,12 @@ namespace IxneRix
             //存密码
             string tmppwdinput = Text_Password.Password;
             string recentusers = "";
-            RegistryKey hklm = Microsoft.Win32.Registry.CurrentUser;
-            RegistryKey key = hklm.CreateSubKey("software\\Evritra\\XPhone");
-            key = hklm.OpenSubKey("software\\Evritra\\XPhone", true);
+            RegistryKey hkcu = Microsoft.Win32.Registry.CurrentUser;
+            RegistryKey key = hkcu.CreateSubKey("software\\Evritra\\XPhone");
+            key = hkcu.OpenSubKey("software\\Evritra\\XPhone", true);
 
 
-            if (App.IsRegeditKeyExit(hklm, "software\\Evritra\\XPhone", "recentusers"))
+            if (App.IsRegeditKeyExit(hkcu, "software\\Evritra\\XPhone", "recentusers"))
             {
 
                 recentusers = key.GetValue("recentusers").ToString();
@@ -936,20 +936,20 @@ namespace IxneRix
         {
             System.Windows.Controls.CheckBox chkbox = sender as System.Windows.Controls.CheckBox;
             bool? ischecked = chkbox.IsChecked;
-            RegistryKey hklm = App.OpenXPhoneRegKey();
-            if (hklm == null)
+            RegistryKey hkcu = App.OpenXPhoneRegKey();
+            if (hkcu == null)
                 return;
             if (ischecked.Value == true)
             {
-                hklm.SetValue("autologin", 1);
+                hkcu.SetValue("autologin", 1);
             }
             else
             {
-                hklm.SetValue("autologin", 0);
+                hkcu.SetValue("autologin", 0);
             }
 
             //关闭注册表键
-            hklm.Close();
+            hkcu.Close();
         }
 
         //显示二维码帮助信息

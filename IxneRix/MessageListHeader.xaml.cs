@@ -323,9 +323,9 @@ namespace IxneRix
         {
             // The release point and the button's corner are both in this control's coordinates, so
             // the check tells whether the mouse was released over the button.
-            var GetBtnpoints = BatteryBtn.TranslatePoint(new System.Windows.Point(0, 0), this);//按钮离canvas顶部的距离
+            var btnPoint = BatteryBtn.TranslatePoint(new System.Windows.Point(0, 0), this);//按钮离canvas顶部的距离
             var points = e.GetPosition(this);
-            if (points.X < GetBtnpoints.X || points.X > GetBtnpoints.X + BatteryBtn.Width || points.Y < GetBtnpoints.Y || points.Y > GetBtnpoints.Y + BatteryBtn.Height)
+            if (points.X < btnPoint.X || points.X > btnPoint.X + BatteryBtn.Width || points.Y < btnPoint.Y || points.Y > btnPoint.Y + BatteryBtn.Height)
             {
                 BatteryPercentRect.Fill = new SolidColorBrush(System.Windows.Media.Color.FromRgb(227, 229, 229));
             }

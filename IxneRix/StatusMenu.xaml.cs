@@ -55,10 +55,10 @@ namespace IxneRix
                 {
                     // The icon is looked up by name in the button's namescope and is visible while
                     // notifications are muted.
-                    Image testImage = Source.FindName("NoDisturbIcon") as Image;
-                    if (testImage != null)
+                    Image noDisturbIcon = Source.FindName("NoDisturbIcon") as Image;
+                    if (noDisturbIcon != null)
                     {
-                        testImage.Visibility =  dataManager.NoDisturb ? Visibility.Visible : Visibility.Hidden;
+                        noDisturbIcon.Visibility =  dataManager.NoDisturb ? Visibility.Visible : Visibility.Hidden;
                     }
                 }
             }
@@ -67,12 +67,12 @@ namespace IxneRix
         private void MenuItem_Click_Disonn(object sender, RoutedEventArgs e)
         {
             // If the main window is not a LoginWindow, disconnecting does nothing.
-            LoginWindow boundle = Application.Current.MainWindow as LoginWindow;
-            if (boundle != null)
+            LoginWindow loginWindow = Application.Current.MainWindow as LoginWindow;
+            if (loginWindow != null)
             {
                 // Cleared before Show so the window opens with the new pairing code.
-                boundle.ClearAndShowNewQr();
-                boundle.Show();
+                loginWindow.ClearAndShowNewQr();
+                loginWindow.Show();
             }
         }
 
