@@ -532,9 +532,8 @@ namespace IxneRix
 
             //记住密码+自动登录
 
-            bool bcheckbox1 = ChkBox_SavePwd.IsChecked.Value;
             //存配置
-            if (bcheckbox1)
+            if (ChkBox_SavePwd.IsChecked.Value)
             {
                 key.SetValue("chksavepwd", 1);
                 key.SetValue("pwd", CommonFunctions.Encrypt(Text_Password.Password, CommonFunctions.ENCRYPT_KEY));

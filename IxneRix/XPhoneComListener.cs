@@ -474,8 +474,7 @@ namespace IxneRix
             {
                 // Falls back to the nickname when the username is null or empty.
                 string name = (AccountInfo.username != null && AccountInfo.username != "") ? AccountInfo.username : AccountInfo.nickname;
-                string LoginType = AccountInfo.type;
-                _lp.SetAccountInfo(name == null ? "" : name.Trim(), LoginType);
+                _lp.SetAccountInfo(name == null ? "" : name.Trim(), AccountInfo.type);
             }
 
         }

@@ -136,8 +136,7 @@ namespace IxneRix
         /// </summary>
         private void MenuItem_Click_Feedback(object sender, RoutedEventArgs e)
         {
-            FeedbackWindow dialog;
-            dialog = new FeedbackWindow();
+            FeedbackWindow dialog = new FeedbackWindow();
             dialog.ShowDialog();
         }
     }
