@@ -306,7 +306,7 @@ namespace IxneRix
                     break;
             }
         }
-        public void Show1()
+        public void ShowCentered()
         {
             if (WindowState == System.Windows.WindowState.Minimized)
                 WindowState = System.Windows.WindowState.Normal;

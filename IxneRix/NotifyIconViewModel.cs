@@ -43,7 +43,7 @@ namespace IxneRix
                                 LoginSuccessWindow lsWin = Application.Current.MainWindow as LoginSuccessWindow;
                                 if(lsWin != null)
                                 {
-                                    lsWin.Show1();
+                                    lsWin.ShowCentered();
                                 }
                             }else
                             {
